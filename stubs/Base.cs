@@ -144,12 +144,15 @@ namespace Base.Service.Client
 
 		public CServiceResult UserResetPassword(int userId, string code, string password1, string password2)
 		{
-			CUserRecord record = CUserStore.Find(r => r.User.UserID == userId);
+			List<CUserRecord> records = CUserStore.Load();
+			CUserRecord record = records.Find(r => r.User.UserID == userId);
 			var result = new CServiceResult();
 			result.ErrorMessage = record == null || record.ResetCode != code ? "The reset code is incorrect." : CUserStore.PasswordError(password1, password2);
 			if (result.ErrorMessage == null)
 			{
-				CUserStore.Find(r => r.User.UserID == userId, r => { r.User.PasswordEncrypted = CUtils.Encrypt(password1); r.ResetCode = null; });
+				record.User.PasswordEncrypted = CUtils.Encrypt(password1);
+				record.ResetCode = null;
+				CUserStore.Save(records);
 			}
 			return result;
 		}
