@@ -23,7 +23,7 @@ public class SplashTests
 			}
 			response = client.PostAsync(Site + query, new FormUrlEncodedContent(form)).Result;
 		}
-		page = response.Headers.Location + response.Content.ReadAsStringAsync().Result;
+		page = response.Headers.Location + response.Content.ReadAsStringAsync().Result + response.Headers;
 		return response.StatusCode;
 	}
 
@@ -74,6 +74,7 @@ public class SplashTests
 		Assert.Contains("Login failed for user", page);
 		Login(email, "secret");
 		Assert.StartsWith(Site, page);
+		Assert.DoesNotMatch("Password=[^;]", page);
 		Send("");
 		Assert.Contains("Signed in as " + email, page);
 		Assert.Equal(2, Regex.Matches(page, "checkbox\" />").Count);

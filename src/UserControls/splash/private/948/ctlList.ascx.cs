@@ -214,7 +214,7 @@ public partial class modules_UserControls_splash_private_948_ctlList : BaseUserC
                 user = Page.MyUser;
 
                 BasePage.ConfigureCookie(usernameCookie, Welravia.Web.Utils.CUtils.URLEncode(CUtils.Encrypt(user.Username)), false);
-                BasePage.ConfigureCookie(passwordCookie, Welravia.Web.Utils.CUtils.URLEncode(user.PasswordEncrypted), false);
+                BasePage.ConfigureCookie(passwordCookie, String.Empty, false);
                 BasePage.ConfigureCookie(rememberMeCookie, (cbRememberMe.Checked == true ? 1 : 0).ToString(), false);
                 BasePage.ConfigureCookie(keepMeLoggedInCookie, (cbLoggedIn.Checked == true ? 1 : 0).ToString(), false);
 
