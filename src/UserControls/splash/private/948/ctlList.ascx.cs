@@ -64,7 +64,6 @@ public partial class modules_UserControls_splash_private_948_ctlList : BaseUserC
                 {
                     cur = new CEUserDetail948();
                 }
-                VerificationCode = CLibraryUtils.ForceString(VerificationCode);
                 if(user != null && user.UserID != 0 && cur.UserID != 0 && VerificationCode.Equals(cur.VerificationCode, StringComparison.InvariantCulture))
                 {
                     user.IsLocked = false;
@@ -142,7 +141,7 @@ public partial class modules_UserControls_splash_private_948_ctlList : BaseUserC
 
     private void btnResetPassword_Click(Object sender, EventArgs e)
     {
-        string resetCode = tbResetCode.Value.ToString().Trim();
+        string resetCode = tbResetCode.Value.Trim();
         string password1 = tbPassword1.Value;
         string password2 = tbPassword2.Value;
 
@@ -179,8 +178,8 @@ public partial class modules_UserControls_splash_private_948_ctlList : BaseUserC
 
     private void OnBtnLogin_Click(Object sender, EventArgs e)
     {
-        string password = tbPassword.Value.ToString();
-        string username = tbUsername.Value.ToString().Trim();
+        string password = tbPassword.Value;
+        string username = tbUsername.Value.Trim();
 
         if (username == "")
         {
@@ -213,7 +212,7 @@ public partial class modules_UserControls_splash_private_948_ctlList : BaseUserC
 
                 user = Page.MyUser;
 
-                BasePage.ConfigureCookie(usernameCookie, Welravia.Web.Utils.CUtils.URLEncode(CUtils.Encrypt(user.Username)), false);
+                BasePage.ConfigureCookie(usernameCookie, CUtils.URLEncode(CUtils.Encrypt(user.Username)), false);
                 BasePage.ConfigureCookie(passwordCookie, String.Empty, false);
                 BasePage.ConfigureCookie(rememberMeCookie, (cbRememberMe.Checked == true ? 1 : 0).ToString(), false);
                 BasePage.ConfigureCookie(keepMeLoggedInCookie, (cbLoggedIn.Checked == true ? 1 : 0).ToString(), false);
@@ -259,7 +258,7 @@ public partial class modules_UserControls_splash_private_948_ctlList : BaseUserC
 
     private void clResetPassword_Click(object sender, EventArgs e)
     {
-        string strUsername = this.tbResetEmail.Value.ToString().Trim();
+        string strUsername = this.tbResetEmail.Value.Trim();
         CEUser user = this.WebService.UserHandler.UserByEmail(strUsername);
 
         if (strUsername.Length == 0 || user == null || user.IsDeleted || user.IsLocked)
