@@ -142,8 +142,6 @@ public partial class modules_UserControls_splash_private_948_ctlList : BaseUserC
     private void btnResetPassword_Click(Object sender, EventArgs e)
     {
         string resetCode = tbResetCode.Value.Trim();
-        string password1 = tbPassword1.Value;
-        string password2 = tbPassword2.Value;
 
         try
         {
@@ -186,14 +184,11 @@ public partial class modules_UserControls_splash_private_948_ctlList : BaseUserC
             Page.ScriptExecute("AddMessage", "addMessage('No Username was provided', 'Username field Empty')", true);
             return;
         }
-        bool success = false;
         CEUser user = WebService.UserHandler.UserByLoginCredentials(username, password);
-        CEUserDetail948 ud = null;
-        int userid = user.UserID;
-        ud = CSCUserDetail948.Instance().GetByPrimaryKey(userid);
+        CEUserDetail948 ud = CSCUserDetail948.Instance().GetByPrimaryKey(user.UserID);
 
         var logResult = new CLoginActionResult();
-        success = WebService.UserHandler.ProcessLogin(ref logResult, user);
+        bool success = WebService.UserHandler.ProcessLogin(ref logResult, user);
 
         if (success)
         {
@@ -228,8 +223,7 @@ public partial class modules_UserControls_splash_private_948_ctlList : BaseUserC
         }
         else
         {
-            string msg = "";
-            msg = "Login failed for user \"" + username + "\"";
+            string msg = "Login failed for user \"" + username + "\"";
             
             if (ud != null)
             {
@@ -239,8 +233,7 @@ public partial class modules_UserControls_splash_private_948_ctlList : BaseUserC
                 }
                 else if (ud.LastActivated != null)
                 {
-                    DateTime curtime = DateTime.Now;
-                    TimeSpan diff = curtime.Subtract(ud.LastActivated.Value);
+                    TimeSpan diff = DateTime.Now.Subtract(ud.LastActivated.Value);
                     if (diff.TotalDays >= 90)
                     {
                         if (CUtils.Decrypt(user.PasswordEncrypted).Equals(password, StringComparison.InvariantCulture))
